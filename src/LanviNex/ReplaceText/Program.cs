@@ -22,7 +22,7 @@ namespace ReplaceText
             string inputFile = args[0];
             string outputFile = args[1];
             string enc = "utf-8";
-            string tableFile = Directory.GetParent(inputFile).FullName + "\\table.txt";
+            string tableFile = Path.Combine(Directory.GetParent(inputFile).FullName, "table.txt");
             if(args.Length >= 4)
             {
                 if(args[2] == "-enc")
@@ -80,6 +80,7 @@ namespace ReplaceText
 
             Console.WriteLine("Completed reading table file.");
 
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             Encoding targetEncoding = Encoding.GetEncoding(enc);
 
             Console.WriteLine("inputfile encoding: " + targetEncoding.ToString());
