@@ -93,11 +93,17 @@ namespace ReplaceText.Tests
 
             (int missingCode, string missingPrinted) = Run(input, Path.Combine(dir, "out.txt"), "-t", missing);
             (int outputCode, string outputPrinted) = Run(input, badOutput, "-t", table);
+            (int sameCode, _) = Run(input, input, "-t", table);
+            (int noInputCode, _) = Run(missing, Path.Combine(dir, "left.txt"), "-t", table);
 
             Assert.Equal(-1, missingCode);
             Assert.Contains($"{missing} is not found.", missingPrinted);
             Assert.Equal(-2, outputCode);
             Assert.Contains($"Failed to output {badOutput}.", outputPrinted);
+            Assert.Equal(-2, sameCode);
+            Assert.Equal("hello\n", File.ReadAllText(input));
+            Assert.Equal(-2, noInputCode);
+            Assert.False(File.Exists(Path.Combine(dir, "left.txt")));
         }
     }
 }

@@ -87,9 +87,9 @@ namespace ReplaceText
 
             try
             {
-                using (StreamWriter sw = new StreamWriter(outputFile, false, Encoding.UTF8))
+                using (StreamReader sr = new StreamReader(inputFile, targetEncoding))
                 {
-                    using (StreamReader sr = new StreamReader(inputFile, targetEncoding))
+                    using (StreamWriter sw = new StreamWriter(new FileStream(outputFile, FileMode.Create, FileAccess.Write, FileShare.None), Encoding.UTF8))
                     {
                         string line;
                         while ((line = sr.ReadLine()) != null)
