@@ -90,11 +90,12 @@ namespace ReplaceText.Tests
             string missing = Path.Combine(dir, "missing.txt");
             string table = Write("rules.txt", "hello\tbye\n");
             string badOutput = Path.Combine(dir, "no", "out.txt");
+            string leftover = Path.Combine(dir, "left.txt");
 
             (int missingCode, string missingPrinted) = Run(input, Path.Combine(dir, "out.txt"), "-t", missing);
             (int outputCode, string outputPrinted) = Run(input, badOutput, "-t", table);
             (int sameCode, _) = Run(input, input, "-t", table);
-            (int noInputCode, _) = Run(missing, Path.Combine(dir, "left.txt"), "-t", table);
+            (int noInputCode, _) = Run(missing, leftover, "-t", table);
 
             Assert.Equal(-1, missingCode);
             Assert.Contains($"{missing} is not found.", missingPrinted);
@@ -103,7 +104,7 @@ namespace ReplaceText.Tests
             Assert.Equal(-2, sameCode);
             Assert.Equal("hello\n", File.ReadAllText(input));
             Assert.Equal(-2, noInputCode);
-            Assert.False(File.Exists(Path.Combine(dir, "left.txt")));
+            Assert.False(File.Exists(leftover));
         }
     }
 }
